@@ -20,8 +20,8 @@ namespace AppServer
 
         public static void Main(string[] args)
         {
-            Abrir(int.Parse(args[0]));
-            Console.WriteLine("AppServer listening on net.tcp://localhost:" + args[0] + "/" + typeof(IKNmPcreaWCF).Name);
+            ServiceHost host = Abrir(int.Parse(args[0]));
+            Console.WriteLine("AppServer listening on " + host.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
         }
 
