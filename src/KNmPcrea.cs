@@ -67,14 +67,18 @@ namespace KNmPcreaBD
 		}
 
         /// <summary>
-        /// Replaces the channel each time it is called. The previous channel is never closed here,
-        /// only dropped.
+        /// Replaces the channel each time it is called. The previous channel is aborted, since it
+        /// may be faulted.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmPcreaWCF>(valueA, valueB).Channel;
         }
 
@@ -121,18 +125,10 @@ namespace KNmPcreaBD
                     return pReturn;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                this.InicializaServer();
-                pReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (pReturn == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return pReturn;
-                }
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -572,15 +568,10 @@ namespace KNmPcreaBD
 
                 return pReturn;
             }
-            catch (TimeoutException )
+            catch (TimeoutException e)
             {
-                this.InicializaServer();
-				object[] pDataIN_;
-				pDataIN_ = (object[])pDataIN;
-				object[] tmpDataOUT;
-				Int32 pReturn = com.EjecutarSQL(pDataIN_, out tmpDataOUT, out pStError);
-				pDataOUT = tmpDataOUT;
-                return pReturn;
+                // The server may already have run the statement, so it is not sent again.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -595,7 +586,8 @@ namespace KNmPcreaBD
         }
         public void Dispose()
         {
-            // A faulted channel cannot be closed; Close would throw. It is aborted instead.
+            // A faulted channel cannot be closed; Close would throw. It is aborted instead, as it
+            // is when Close fails because the server cannot be reached.
             if (com != null)
             {
                 if (((IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
@@ -604,7 +596,18 @@ namespace KNmPcreaBD
                 }
                 else
                 {
-                    ((ICommunicationObject)(IClientChannel)com).Close();
+                    try
+                    {
+                        ((ICommunicationObject)(IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
                 }
             }
         }

@@ -257,13 +257,22 @@ namespace KNmPcreaBD.Tests
             servidor.Reiniciar();
             Assert.Equal(new object[] { "uno" }, pcrea.AS_GetRecords(proveedor, 0, out cuenta, 0, "", ref parametros, ref owner));
 
+            // Mono reports a dropped link as a timeout. A call that changes data is not sent again
+            // after a timeout, because the server may already have run it.
+            servidor.Reiniciar();
+            COMException e = Assert.Throws<COMException>(() => pcrea.AS_ApplyUpdates(proveedor, "dos", 0, out cuenta, ref owner));
+            Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
+
+            Conectar();
             servidor.Reiniciar();
             object dataOut;
             string error;
-            Assert.Equal(0, pcrea.EjecutarSQL(new object[] { "q" }, out dataOut, out error));
+            e = Assert.Throws<COMException>(() => pcrea.EjecutarSQL(new object[] { "q" }, out dataOut, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
 
+            Conectar();
             servidor.Reiniciar();
-            COMException e = Assert.Throws<COMException>(() => pcrea.Generic(new object[] { "a" }, out dataOut));
+            e = Assert.Throws<COMException>(() => pcrea.Generic(new object[] { "a" }, out dataOut));
             Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
         }
 
