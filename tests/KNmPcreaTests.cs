@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmPcreaBD;
 using Xunit;
 
@@ -27,10 +28,13 @@ namespace KNmPcreaBD.Tests
         }
 
         /// <summary>
-        /// Drops every open link: the host is aborted and opened again on the same port.
+        /// Drops every open link: the host is aborted and opened again on the same port. Mono's
+        /// listener starts its next accept on a pool thread after each connection, and aborting it
+        /// at that moment ends the process, so that accept is given a moment first.
         /// </summary>
         public void Reiniciar()
         {
+            Thread.Sleep(100);
             host.Abort();
             host = AppServer.AppServer.Abrir(Puerto);
         }
@@ -58,6 +62,9 @@ namespace KNmPcreaBD.Tests
         public void Dispose()
         {
             pcrea.Dispose();
+            // Mono's listener loses a new connection when it arrives while the server still holds
+            // a channel that is closing, so the server is given a moment to close this one.
+            Thread.Sleep(100);
         }
 
         private KNmPcrea Conectar()
