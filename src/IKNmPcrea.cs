@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using System.Security.Permissions;
-using System.Runtime.Remoting;
-
 namespace KNmPcreaBD
 {
     /// <summary>

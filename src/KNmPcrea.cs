@@ -3,8 +3,6 @@ using KactusDiscovery;
 using KNmPcreaBD.ServiceReference;
 using System.Runtime.InteropServices;
 
-using System.Security.Permissions;
-using System.Runtime.Remoting;
 using System.ServiceModel;
 using Midas;
 
