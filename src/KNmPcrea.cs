@@ -596,7 +596,7 @@ namespace KNmPcreaBD
                 {
                     try
                     {
-                        ((ICommunicationObject)(IClientChannel)com).Close();
+                        ((IClientChannel)com).Close();
                     }
                     catch (CommunicationException)
                     {
