@@ -340,9 +340,8 @@ namespace KNmPcreaBD
 				// The input is stored before the cast, so a later reconnect replays it even if
 				// this particular call fails.
 				g_data_in = p_data_in;
-				object [] i_p_data_in = (object[])p_data_in;
 				object [] o_p_data_out;
-				int response = com.ProgramLogin(i_p_data_in, out o_p_data_out, out p_txtError);
+				int response = com.ProgramLogin((object[])p_data_in, out o_p_data_out, out p_txtError);
 				p_data_out = o_p_data_out;
             	return response;
             }                        
@@ -463,9 +462,8 @@ namespace KNmPcreaBD
 			{
 				// The cast sits inside the try block, so a wrong argument type comes back as a
 				// COMException that names InvalidCastException.
-				object[] pArrPrograma_ = (object[])pArrPrograma;
 				object[] tmpDataOUT;
-				com.BuscarPathProgramaArreglo(pArrPrograma_, pStParams, pStTipUsua, pStCodUsua, out tmpDataOUT);
+				com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out tmpDataOUT);
 				pDataOUT = tmpDataOUT;
 			}
             catch (FaultException e)
@@ -490,10 +488,7 @@ namespace KNmPcreaBD
 		{
 			try
 			{
-				object[] pDataIN_;
-				pDataIN_ = (object[])pDataIN;
-				Int32 pReturn = com.GenerarRMT(pDataIN_);
-				return pReturn;
+				return com.GenerarRMT((object[])pDataIN);
 			}                        
             catch (FaultException e)
             {
@@ -517,9 +512,7 @@ namespace KNmPcreaBD
 		{
 			try
 			{
-				object[] pDataIN_;
-				pDataIN_ = (object[])pDataIN;
-				com.AsignaEmpresa(pDataIN_);
+				com.AsignaEmpresa((object[])pDataIN);
 			}                        
             catch (FaultException e)
             {
@@ -543,10 +536,8 @@ namespace KNmPcreaBD
 		{
 			try
 			{
-				object[] pDataIN_;
-				pDataIN_ = (object[])pDataIN;
 				object[] tmpDataOUT;
-				Int32 pReturn = com.EjecutarSQL(pDataIN_, out tmpDataOUT, out pStError);
+				Int32 pReturn = com.EjecutarSQL((object[])pDataIN, out tmpDataOUT, out pStError);
 				pDataOUT = tmpDataOUT;
 				return pReturn;
 			}                        
@@ -557,11 +548,9 @@ namespace KNmPcreaBD
             catch (CommunicationException )
             {
                 this.InicializaServer();
-				object[] pDataIN_;
-				pDataIN_ = (object[])pDataIN;
 				object[] tmpDataOUT;
 
-				Int32 pReturn = com.EjecutarSQL(pDataIN_, out tmpDataOUT, out pStError);
+				Int32 pReturn = com.EjecutarSQL((object[])pDataIN, out tmpDataOUT, out pStError);
 				pDataOUT = tmpDataOUT;
 
                 return pReturn;
